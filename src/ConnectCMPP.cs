@@ -1,0 +1,13 @@
+using TalveLia.SMS.CMPP2;
+
+namespace CMPPHOST
+{
+    internal class ConnectCMPP
+    {
+
+        public ConnectCMPP()
+        {
+        }
+
+    }
+}
