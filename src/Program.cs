@@ -200,7 +200,7 @@ namespace CMPPHOST
             DateTime start = DateTime.Now;
             Thread.Sleep(500);
             string mt_Date = DateTime.Now.ToString("yyyyMMddHHmmss");
-            Console.WriteLine("开始发送：" + start.ToString("yyyy-MM-dd HH:mm:ss:ms"));
+            Console.WriteLine("开始发送：" + start.ToString("yyyy-MM-dd HH:mm:ss:fff"));
 
             for (int i = 0; i < x; i++)
             {
@@ -214,7 +214,7 @@ namespace CMPPHOST
             }
 
             DateTime end = DateTime.Now;
-           System.Console.WriteLine("结束发送：" + end.ToString("yyyy-MM-dd HH:mm:ss:ms"));
+           System.Console.WriteLine("结束发送：" + end.ToString("yyyy-MM-dd HH:mm:ss:fff"));
             System.Console.WriteLine("发送总量：" + x);
 
             double time = (end - start).TotalSeconds;
