@@ -6,7 +6,6 @@
 using System;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -92,7 +91,7 @@ namespace CmppGateway
                         submits++;
                         Console.WriteLine("CMPP_SUBMIT Sequence_Id " + seq + Submit(body));
                         Byte[] msgId = new Byte[8];
-                        BinaryPrimitives.WriteUInt64BigEndian(msgId, Interlocked.Increment(ref _LastMsgId));
+                        BinaryPrimitives.WriteUInt64BigEndian(msgId, ++_LastMsgId);
                         answers.Add(Packet(CMPP_SUBMIT | RESP, seq, msgId, new Byte[1]));
                     }
                     else if (command == CMPP_ACTIVE_TEST)
