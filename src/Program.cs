@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using TalveLia.SMS.CMPP2;
@@ -19,13 +20,17 @@ namespace CMPPHOST
         private static Byte[] ReadFromStream(Int32 Length, NetworkStream Stream)
         {
             Byte[] Bytes = null;
-            if (Stream.CanRead && Stream.DataAvailable)
+            if (Stream.CanRead)
             {
                 Bytes = new Byte[Length];
                 Int32 count = 0;
                 for (Int32 index = 0; index < Length; index += count)
                 {
                     count = Stream.Read(Bytes, index, (Length - index));
+                    if (count == 0)
+                    {
+                        throw new IOException("Connection closed by the server");
+                    }
                 }
             }
             return Bytes;
@@ -125,7 +130,7 @@ namespace CMPPHOST
                 switch (header.Command_Id)
                 {
                     case CMPP_Command_Id.CMPP_CONNECT_RESP:/*RECV connect_status_RESP*/ DealConnResp(data); break;
-                    default: DealConnResp(data); break;
+                    default: break;
                 }
 
             }
@@ -174,11 +179,15 @@ namespace CMPPHOST
             Console.WriteLine("开始登录服务器");
             while (true)    //开始监听服务端返回的数据
             {
-                if (_NetworkStream.CanRead && _NetworkStream.DataAvailable)
+                if (_NetworkStream.CanRead)
                 {
                     Console.WriteLine("接收到数据流...");
                     Byte[] headerBytes = new Byte[12];
                     headerBytes = ReadFromStreamWithLock(12, _NetworkStream);
+                    if (headerBytes == null)
+                    {
+                        break;
+                    }
                     MessageHeader header = new MessageHeader(headerBytes);
                     Byte[] bytes = new Byte[header.Total_Length];
                     Buffer.BlockCopy(headerBytes, 0, bytes, 0, headerBytes.Length);
@@ -186,14 +195,22 @@ namespace CMPPHOST
                     if (restLength > 0)
                     {
                         headerBytes = ReadFromStreamWithLock(restLength, _NetworkStream);
+                        if (headerBytes == null)
+                        {
+                            break;
+                        }
                         Buffer.BlockCopy(headerBytes, 0, bytes, 12, headerBytes.Length);
                     }
                     DistributeData(bytes);
-                    Console.WriteLine("连接成功");
-                    IsConnected = true;
                     break;
                 }
             }
+            if (!IsConnected)
+            {
+                Console.WriteLine("连接失败");
+                return;
+            }
+            Console.WriteLine("连接成功");
 
             int x = 10000;   //发送条数
 
@@ -210,6 +227,11 @@ namespace CMPPHOST
                  "1069000171", "71" , mobile, 1, "01", "0", "测试短信，请忽略,批次：" + mt_Date + "序号：" + i, "", "",1,1);
 
                 sendSubmit(new SubmitInfo(mt, (uint)i, 0));
+                if (!IsConnected)
+                {
+                    x = i;
+                    break;
+                }
 
             }
 

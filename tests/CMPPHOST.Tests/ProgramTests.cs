@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
@@ -6,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace CMPPHOST.Tests
@@ -40,6 +42,15 @@ namespace CMPPHOST.Tests
             throw new TimeoutException(start);
         }
 
+        private static String Config(Int32 port)
+        {
+            String folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(folder, "app.config"), "<configuration><appSettings><add key=\"SPID\" value=\"901234\" />"
+                + "<add key=\"PASSWD\" value=\"secret\" /><add key=\"ServerIP\" value=\"127.0.0.1\" /><add key=\"ServerPort\" value=\"" + port + "\" />"
+                + "</appSettings></configuration>");
+            return folder;
+        }
+
         [Fact]
         public void MainLogsInAndSubmitsTenThousandMessagesToTheGateway()
         {
@@ -47,18 +58,16 @@ namespace CMPPHOST.Tests
             probe.Start();
             Int32 port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            String folder = Directory.CreateTempSubdirectory().FullName;
-            File.WriteAllText(Path.Combine(folder, "app.config"), "<configuration><appSettings><add key=\"SPID\" value=\"901234\" />"
-                + "<add key=\"PASSWD\" value=\"secret\" /><add key=\"ServerIP\" value=\"127.0.0.1\" /><add key=\"ServerPort\" value=\"" + port + "\" />"
-                + "</appSettings></configuration>");
+            String folder = Config(port);
             BlockingCollection<String> gatewayLines = new BlockingCollection<String>();
             BlockingCollection<String> hostLines = new BlockingCollection<String>();
             using (Process gateway = Start("CmppGateway.dll", port + " 901234 secret", folder, gatewayLines))
-            using (Process host = Start("CMPPHOST.dll", "", folder, hostLines))
             {
+                Process host = null;
                 try
                 {
                     WaitFor(gatewayLines, "CMPP 2.0 gateway");
+                    host = Start("CMPPHOST.dll", "", folder, hostLines);
                     Assert.Equal("CMPP_CONNECT from SP 901234: Status 0, logged in", WaitFor(gatewayLines, "CMPP_CONNECT"));
                     Regex submit = new Regex(@"Dest_terminal_Id (\d+) text 测试短信，请忽略,批次：\d{14}序号：(\d+) \|");
                     for (Int32 n = 0; n < 10000; n++)
@@ -74,7 +83,51 @@ namespace CMPPHOST.Tests
                 finally
                 {
                     gateway.Kill();
+                    host?.Kill();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A gateway that answers the login with this Status (or not at all), the header and the body 300 ms apart, then closes.
+        /// </summary>
+        [Theory]
+        [InlineData((Byte)3, "连接失败$")]
+        [InlineData(null, "连接失败$")]
+        [InlineData((Byte)0, @"^发送总量：\d{1,4}$")]
+        public void MainStopsWhenTheGatewayRefusesTheLoginOrClosesTheConnection(Byte? status, String expected)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            BlockingCollection<String> hostLines = new BlockingCollection<String>();
+            using (Process host = Start("CMPPHOST.dll", "", Config(((IPEndPoint)listener.LocalEndpoint).Port), hostLines))
+            {
+                try
+                {
+                    host.StandardInput.Close();
+                    using (TcpClient gateway = listener.AcceptTcpClient())
+                    {
+                        gateway.GetStream().ReadExactly(new Byte[39]);
+                        if (status != null)
+                        {
+                            Byte[] resp = new Byte[30];
+                            BinaryPrimitives.WriteUInt32BigEndian(resp, 30);
+                            BinaryPrimitives.WriteUInt32BigEndian(resp.AsSpan(4), 0x80000001);
+                            resp[12] = status.Value;
+                            gateway.GetStream().Write(resp, 0, 12);
+                            Thread.Sleep(300);
+                            gateway.GetStream().Write(resp, 12, 18);
+                            Thread.Sleep(300);
+                        }
+                    }
+                    Assert.True(host.WaitForExit(60000));
+                    host.WaitForExit();
+                    Assert.Contains(hostLines, line => Regex.IsMatch(line, expected));
+                }
+                finally
+                {
                     host.Kill();
+                    listener.Stop();
                 }
             }
         }
