@@ -1,5 +1,4 @@
 using System;
-using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
@@ -8,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using TalveLia.SMS.CMPP2;
 using Xunit;
 
 namespace CMPPHOST.Tests
@@ -111,8 +111,7 @@ namespace CMPPHOST.Tests
                         if (status != null)
                         {
                             Byte[] resp = new Byte[30];
-                            BinaryPrimitives.WriteUInt32BigEndian(resp, 30);
-                            BinaryPrimitives.WriteUInt32BigEndian(resp.AsSpan(4), 0x80000001);
+                            new MessageHeader(30, CMPP_Command_Id.CMPP_CONNECT_RESP, 1).ToBytes().CopyTo(resp, 0);
                             resp[12] = status.Value;
                             gateway.GetStream().Write(resp, 0, 12);
                             Thread.Sleep(300);
