@@ -182,8 +182,7 @@ namespace CMPPHOST
                 if (_NetworkStream.CanRead)
                 {
                     Console.WriteLine("接收到数据流...");
-                    Byte[] headerBytes = new Byte[12];
-                    headerBytes = ReadFromStreamWithLock(12, _NetworkStream);
+                    Byte[] headerBytes = ReadFromStreamWithLock(MessageHeader.Length, _NetworkStream);
                     if (headerBytes == null)
                     {
                         break;
@@ -191,7 +190,7 @@ namespace CMPPHOST
                     MessageHeader header = new MessageHeader(headerBytes);
                     Byte[] bytes = new Byte[header.Total_Length];
                     Buffer.BlockCopy(headerBytes, 0, bytes, 0, headerBytes.Length);
-                    Int32 restLength = (Int32)header.Total_Length - 12;
+                    Int32 restLength = (Int32)header.Total_Length - MessageHeader.Length;
                     if (restLength > 0)
                     {
                         headerBytes = ReadFromStreamWithLock(restLength, _NetworkStream);
@@ -199,7 +198,7 @@ namespace CMPPHOST
                         {
                             break;
                         }
-                        Buffer.BlockCopy(headerBytes, 0, bytes, 12, headerBytes.Length);
+                        Buffer.BlockCopy(headerBytes, 0, bytes, MessageHeader.Length, headerBytes.Length);
                     }
                     DistributeData(bytes);
                     break;
