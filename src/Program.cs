@@ -118,10 +118,6 @@ namespace CMPPHOST
                 Console.WriteLine("收到消息了!");
                 MessageEventArgs msg = new MessageEventArgs(data);
                 MessageHeader header = msg.Header;
-
-                Byte[] bytes = new Byte[header.Total_Length];
-                header.ToBytes().CopyTo(bytes, 0);
-                msg.BodyData.CopyTo(bytes, 12);
                 if (header.Command_Id != CMPP_Command_Id.CMPP_ACTIVE_TEST_RESP && header.Command_Id != CMPP_Command_Id.CMPP_ACTIVE_TEST)
                 {
                     Console.WriteLine("返回的commandId:" + header.Command_Id + "   时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
@@ -308,18 +304,14 @@ namespace CMPPHOST
             //短信拆分
             if (!MTFactory.checkSplitSMSContent(content))
             {
-                UInt32 sequenceId;
-                sequenceId = submit.SeqID;
-                Submit(0, submit.MTWait.MOBILE_NO, submit.MTWait.SMS_CONTENT, sequenceId, submit.MTWait.SERV_CODE, submit.MTWait.FEE_TYPE, submit.MTWait.FEE, submit.MTWait.LONG_SERV_NO, submit.MTWait.WapURL, submit.MTWait.MSG_SUM, submit.MTWait.MSG_SUB);
+                Submit(0, submit.MTWait.MOBILE_NO, submit.MTWait.SMS_CONTENT, submit.SeqID, submit.MTWait.SERV_CODE, submit.MTWait.FEE_TYPE, submit.MTWait.FEE, submit.MTWait.LONG_SERV_NO, submit.MTWait.WapURL, submit.MTWait.MSG_SUM, submit.MTWait.MSG_SUB);
             }
             else
             {
                 System.Collections.Generic.Dictionary<int, string> dict = MTFactory.SplitContent(content);
                 foreach (KeyValuePair<int, string> k in dict)
                 {
-                    UInt32 sequenceId;
-                    sequenceId = submit.SeqID;
-                    Submit(0, submit.MTWait.MOBILE_NO, k.Value, sequenceId, submit.MTWait.SERV_CODE, submit.MTWait.FEE_TYPE, submit.MTWait.FEE, submit.MTWait.LONG_SERV_NO, submit.MTWait.WapURL, (uint)dict.Count, (uint)k.Key);
+                    Submit(0, submit.MTWait.MOBILE_NO, k.Value, submit.SeqID, submit.MTWait.SERV_CODE, submit.MTWait.FEE_TYPE, submit.MTWait.FEE, submit.MTWait.LONG_SERV_NO, submit.MTWait.WapURL, (uint)dict.Count, (uint)k.Key);
                 }
             }
 
