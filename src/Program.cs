@@ -207,14 +207,14 @@ namespace CMPPHOST
             }
             Console.WriteLine("连接成功");
 
-            int x = 10000;   //发送条数
+            int sendTotal = 10000;   //发送条数
 
             DateTime start = DateTime.Now;
             Thread.Sleep(500);
             string mt_Date = DateTime.Now.ToString("yyyyMMddHHmmss");
             Console.WriteLine("开始发送：" + start.ToString("yyyy-MM-dd HH:mm:ss:fff"));
 
-            for (int i = 0; i < x; i++)
+            for (int i = 0; i < sendTotal; i++)
             {
                 string mobile = "1350201" + String.Format("{0:D4}", i);
                // msg单条短信内容，submit长短信内容，需拆分
@@ -224,7 +224,7 @@ namespace CMPPHOST
                 sendSubmit(new SubmitInfo(mt, (uint)i, 0));
                 if (!IsConnected)
                 {
-                    x = i;
+                    sendTotal = i;
                     break;
                 }
 
@@ -232,11 +232,11 @@ namespace CMPPHOST
 
             DateTime end = DateTime.Now;
            System.Console.WriteLine("结束发送：" + end.ToString("yyyy-MM-dd HH:mm:ss:fff"));
-            System.Console.WriteLine("发送总量：" + x);
+            System.Console.WriteLine("发送总量：" + sendTotal);
 
             double time = (end - start).TotalSeconds;
-            double count = x / time;
-            System.Console.WriteLine("总共消耗时间：{0} 平均每秒发送量：{1:N4}", time, count);
+            double rate = sendTotal / time;
+            System.Console.WriteLine("总共消耗时间：{0} 平均每秒发送量：{1:N4}", time, rate);
 
             System.Console.Read();
             
